@@ -13,12 +13,18 @@ using System.ServiceModel;
 using Fenlalio.CommonLibrary.Common;
 using System.Text;
 using System.Xml;
+using System.Configuration;
 
 namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
 {
     [TestFixture]
     public class CyteNoRFQDispatcherAgentTests
     {
+        /// <summary>
+        /// The TAO web service's URL, from the app setting of the same name.
+        /// </summary>
+        private static readonly string TAOWebServiceEndpointURL = ConfigurationManager.AppSettings["TAOWebServiceEndpointURL"];
+
         #region Private Functions
 
         [SetUp]
@@ -91,7 +97,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
             
             // This calls the live service through the binding named in configuration. The exact
             // error text returned for bad credentials is asserted.
-            var TAOWebServiceService = new NextWay.ExternalIntegration.CyteNoIntegration.TAOWebServiceClient(new BasicHttpBinding("TAOWebServiceSoapBinding"), new EndpointAddress("https://tao.integration.example/ConectaProxy/services/TAOWebService"));
+            var TAOWebServiceService = new NextWay.ExternalIntegration.CyteNoIntegration.TAOWebServiceClient(new BasicHttpBinding("TAOWebServiceSoapBinding"), new EndpointAddress(TAOWebServiceEndpointURL));
             String response = TAOWebServiceService.login(user, pass);
             Assert.IsNotNull(response);
             Assert.AreEqual("ERROR:commonservices.security.error.invalid_userName_passwordFrameworkException:es.tao.framework.common.exception.withcause.LoginWithCauseException: commonservices.security.error.invalid_userName_password", response);
@@ -103,7 +109,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
             String user = "TAO";
             String pass = String.Empty;
 
-            var TAOWebServiceService = new NextWay.ExternalIntegration.CyteNoIntegration.TAOWebServiceClient(new BasicHttpBinding("TAOWebServiceSoapBinding"), new EndpointAddress("https://tao.integration.example/ConectaProxy/services/TAOWebService"));
+            var TAOWebServiceService = new NextWay.ExternalIntegration.CyteNoIntegration.TAOWebServiceClient(new BasicHttpBinding("TAOWebServiceSoapBinding"), new EndpointAddress(TAOWebServiceEndpointURL));
             String response = TAOWebServiceService.login(user, pass);
             Assert.IsNotNull(response);
             // Only the absence of the "ERROR:" prefix marks a successful login. The returned text
@@ -135,7 +141,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
                 {
                     Type = IntegrationTypeEnum.TAOWebService,
                     Name = "TAOWebService",
-                    EndpointURL = "https://tao.integration.example/ConectaProxy/services/TAOWebService",
+                    EndpointURL = TAOWebServiceEndpointURL,
                     Password = Convert.FromBase64String(pwd),
                     UserName = "TAO",
                     CompanyCode = "CompanyXPTO"
@@ -238,7 +244,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
                 settings.Name = "TAOWebService";
                 settings.Type = IntegrationTypeEnum.TAOWebService;
                 settings.ActivationState = Fenlalio.CommonLibrary.Entities.Common.BaseStateEnum.Active;
-                settings.EndpointURL = "https://tao.integration.example/ConectaProxy/services/TAOWebService";
+                settings.EndpointURL = TAOWebServiceEndpointURL;
                 settings.UserName = "CONECTA_USER";
                 // The password is stored as bytes produced by EncodePassword, so DecodePassword
                 // can read it back.
@@ -376,6 +382,45 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
             companySettings = ExternalIntegrationSettings.Repository.ExternalIntegrationSettingsGetByType(parameters);
 
             return companySettings;
+        }
+
+        [Test]
+        public void SendItem_Failures()
+        {
+            var settings = new ExternalIntegrationSettings()
+            {
+                EndpointURL = TAOWebServiceEndpointURL,
+                UserName = "TAO",
+                Password = EncodePassword("wrong")
+            };
+            var repository = new Mock<IExternalIntegrationSettingsRepository>();
+            repository.Setup(r => r.ExternalIntegrationSettingsGetByType(It.Is<ExternalIntegrationSettingsGetByTypeQueryParameters>(p => p.Name == "TAOWebService" && p.IntegrationType == IntegrationTypeEnum.TAOWebService))).Returns(settings);
+            ExternalIntegrationSettings.Repository = repository.Object;
+            var item = new OutboxItem() { ContentData = CreateCytenoRFQDispatcherContentData("702418401", "PT1.REQ.4038823") };
+            var dispatcherAgent = new CyteNoRFQDispatcherAgent();
+
+            // A wrong password fails the login, and the error says why.
+            var error = Assert.Throws<InvalidOperationException>(() => dispatcherAgent.SendItem(item, CreateTargetRecipientsMock("702418401"), true));
+            StringAssert.Contains("commonservices.security.error.invalid_userName_password", error.Message);
+
+            // With the right password, an item with no recipient is refused by the service.
+            settings.Password = EncodePassword(String.Empty);
+            error = Assert.Throws<InvalidOperationException>(() => dispatcherAgent.SendItem(item, new List<CommunicationAddress>(), true));
+            StringAssert.Contains("Adjudicatario", error.Message);
+        }
+
+        [Test]
+        public void ExternalIntegrationSettingsStore_SaveReplacesByNameAndType()
+        {
+            ExternalIntegrationSettings.Repository.Save(new ExternalIntegrationSettings() { Name = "StoreTestA", Type = IntegrationTypeEnum.TAOWebService, UserName = "A1" });
+            ExternalIntegrationSettings.Repository.Save(new ExternalIntegrationSettings() { Name = "StoreTestB", Type = IntegrationTypeEnum.TAOWebService, UserName = "B1" });
+            new ExternalIntegrationSettings() { Name = "StoreTestA", Type = IntegrationTypeEnum.TAOWebService, UserName = "A2" }.Persist();
+
+            Func<string, ExternalIntegrationSettings> getByName = name => ExternalIntegrationSettings.Repository.ExternalIntegrationSettingsGetByType(
+                new ExternalIntegrationSettingsGetByTypeQueryParameters() { Name = name, IntegrationType = IntegrationTypeEnum.TAOWebService });
+            Assert.AreEqual("A2", getByName("StoreTestA").UserName);
+            Assert.AreEqual("B1", getByName("StoreTestB").UserName);
+            Assert.IsNull(getByName("StoreTestNeverSaved"));
         }
         #endregion
     }
