@@ -412,14 +412,17 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
         [Test]
         public void ExternalIntegrationSettingsStore_SaveReplacesByNameAndType()
         {
-            ExternalIntegrationSettings.Repository.Save(new ExternalIntegrationSettings() { Name = "StoreTestA", Type = IntegrationTypeEnum.TAOWebService, UserName = "A1" });
-            ExternalIntegrationSettings.Repository.Save(new ExternalIntegrationSettings() { Name = "StoreTestB", Type = IntegrationTypeEnum.TAOWebService, UserName = "B1" });
-            new ExternalIntegrationSettings() { Name = "StoreTestA", Type = IntegrationTypeEnum.TAOWebService, UserName = "A2" }.Persist();
+            // Names new to the store, so that entries left by an earlier run don't answer.
+            var nameA = "StoreTestA" + Guid.NewGuid().ToString("N");
+            var nameB = "StoreTestB" + Guid.NewGuid().ToString("N");
+            ExternalIntegrationSettings.Repository.Save(new ExternalIntegrationSettings() { Name = nameA, Type = IntegrationTypeEnum.TAOWebService, UserName = "A1" });
+            ExternalIntegrationSettings.Repository.Save(new ExternalIntegrationSettings() { Name = nameB, Type = IntegrationTypeEnum.TAOWebService, UserName = "B1" });
+            new ExternalIntegrationSettings() { Name = nameA, Type = IntegrationTypeEnum.TAOWebService, UserName = "A2" }.Persist();
 
             Func<string, ExternalIntegrationSettings> getByName = name => ExternalIntegrationSettings.Repository.ExternalIntegrationSettingsGetByType(
                 new ExternalIntegrationSettingsGetByTypeQueryParameters() { Name = name, IntegrationType = IntegrationTypeEnum.TAOWebService });
-            Assert.AreEqual("A2", getByName("StoreTestA").UserName);
-            Assert.AreEqual("B1", getByName("StoreTestB").UserName);
+            Assert.AreEqual("A2", getByName(nameA).UserName);
+            Assert.AreEqual("B1", getByName(nameB).UserName);
             Assert.IsNull(getByName("StoreTestNeverSaved"));
         }
         #endregion
