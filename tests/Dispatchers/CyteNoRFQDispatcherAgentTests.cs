@@ -99,6 +99,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
             // error text returned for bad credentials is asserted.
             var TAOWebServiceService = new NextWay.ExternalIntegration.CyteNoIntegration.TAOWebServiceClient(new BasicHttpBinding("TAOWebServiceSoapBinding"), new EndpointAddress(TAOWebServiceEndpointURL));
             String response = TAOWebServiceService.login(user, pass);
+            ((IDisposable)TAOWebServiceService).Dispose();
             Assert.IsNotNull(response);
             Assert.AreEqual("ERROR:commonservices.security.error.invalid_userName_passwordFrameworkException:es.tao.framework.common.exception.withcause.LoginWithCauseException: commonservices.security.error.invalid_userName_password", response);
         }
@@ -111,6 +112,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
 
             var TAOWebServiceService = new NextWay.ExternalIntegration.CyteNoIntegration.TAOWebServiceClient(new BasicHttpBinding("TAOWebServiceSoapBinding"), new EndpointAddress(TAOWebServiceEndpointURL));
             String response = TAOWebServiceService.login(user, pass);
+            ((IDisposable)TAOWebServiceService).Dispose();
             Assert.IsNotNull(response);
             // Only the absence of the "ERROR:" prefix marks a successful login. The returned text
             // itself is the session key.
@@ -355,8 +357,12 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
                     doOperationResponse = XmlHelper.DeserializeEntityFromXML<NextWay.ExternalIntegration.CyteNoIntegration.Models.taoServiceResponse>(response);
                     if (doOperationResponse != null)
                     {
-                        doOperationResponse.resultCode.Equals("OK");
+                        Assert.AreEqual("OK", doOperationResponse.resultCode);
                     }
+                }
+                else
+                {
+                    Assert.Fail(key);
                 }
             }
             finally
