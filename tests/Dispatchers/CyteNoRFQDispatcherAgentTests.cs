@@ -121,7 +121,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
 
         [Test]
 
-        public void Bla() 
+        public void AddTAOUserSettings() 
         {
             var testUserCode = "CyteNoTest";
 
