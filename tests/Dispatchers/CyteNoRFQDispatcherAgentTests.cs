@@ -137,9 +137,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
             {
                 string pwd = String.Empty;
 
-                var pwdBytes = Encoding.UTF8.GetBytes(pwd);
-
-                var pwdBase64 = new ExternalIntegrationSettings()
+                var settings = new ExternalIntegrationSettings()
                 {
                     Type = IntegrationTypeEnum.TAOWebService,
                     Name = "TAOWebService",
@@ -149,7 +147,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
                     CompanyCode = "CompanyXPTO"
                 };
 
-                ExternalIntegrationSettings.Repository.Save(pwdBase64);
+                ExternalIntegrationSettings.Repository.Save(settings);
 
             }
         }
