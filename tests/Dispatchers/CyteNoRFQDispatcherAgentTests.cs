@@ -181,7 +181,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
 
                 // The company code goes in the default field of an address typed for company
                 // codes. This is how the recipient is identified.
-                CommunicationAddress addresses1 = new CommunicationAddress()
+                CommunicationAddress address = new CommunicationAddress()
                 {
                     Type = CommunicationAddressTypeEnum.FenlalioICyteNoCompanyCode,
                     Fields = new EntityList<CommunicationAddressField>() {
@@ -190,7 +190,7 @@ namespace Fenlalio.Communication.Library.RalroRel.Tests.Dispatchers
                 };
 
                 List<CommunicationAddress> recipients = new List<CommunicationAddress>();
-                recipients.Add(addresses1);
+                recipients.Add(address);
 
                 CytenoRFQDispatcherContentData model = new CytenoRFQDispatcherContentData();
                 model.RequestUniqueIdentifier = requestUniqueIdentifier;
